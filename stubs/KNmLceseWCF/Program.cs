@@ -31,7 +31,7 @@ namespace KNmLceseWCF
         public static ServiceHost Iniciar(int puerto)
         {
             ServiceHost host = new ServiceHost(typeof(Servicio));
-            host.AddServiceEndpoint(typeof(IKNmLceseWCF), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IKNmLceseWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + puerto + "/KNmLceseWCF");
             host.Open();
             return host;
