@@ -11,7 +11,7 @@ namespace KNmLceseBD
     [ComVisible(true), Guid("6A797097-9773-403F-B851-1AF975309EBD")]
     public interface IKNmLcese
     {
-                void Set_Appserver(string valueA, string valueB);
+                void Set_Appserver(string pStServidor, string pStServicio);
                 int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
                 int Generic(object pDataIN, out object pDataOUT);
                 DateTime BuscarFechaServidor();
@@ -43,11 +43,11 @@ namespace KNmLceseBD
         private object g_data_out = null;
         private String g_Txterror = null;
 
-        private String g_valueA = null;
-        private String g_valueB = null;
+        private String g_servidor = null;
+        private String g_servicio = null;
 
         private void InicializaServer() {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -269,11 +269,11 @@ namespace KNmLceseBD
         }
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            ServiceWrapper<ServiceReference.IKNmLceseWCF> service = new ServiceWrapper<ServiceReference.IKNmLceseWCF>(valueA, valueB);
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
+            ServiceWrapper<ServiceReference.IKNmLceseWCF> service = new ServiceWrapper<ServiceReference.IKNmLceseWCF>(pStServidor, pStServicio);
             com = service.Channel;
         }
 
