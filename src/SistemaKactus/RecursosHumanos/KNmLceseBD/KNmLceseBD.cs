@@ -308,13 +308,13 @@ namespace KNmLceseBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] e;
-            if (pDataIN is DBNull) { e = new object[1]; e[0] = ""; }
-            else { e = (object[])pDataIN; }
+            object[] data_in;
+            if (pDataIN is DBNull) { data_in = new object[1]; data_in[0] = ""; }
+            else { data_in = (object[])pDataIN; }
             try
             {
-                object[] dataOut;
-                int ret = com.Generic(e, out dataOut); pDataOUT = dataOut;
+                object[] data_out;
+                int ret = com.Generic(data_in, out data_out); pDataOUT = data_out;
                 return ret;
             }
             catch (System.ServiceModel.FaultException fe)
@@ -329,7 +329,7 @@ namespace KNmLceseBD
             {
                 throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
-            catch (Exception e1) { throw new COMException(e1.GetType().FullName + e1.Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
 
         public DateTime BuscarFechaServidor()
@@ -410,8 +410,7 @@ namespace KNmLceseBD
             try
             {
                 object[] data_in = (object[])pDataIN;
-                int ret = com.GenerarRMT(data_in);
-                return ret;
+                return com.GenerarRMT(data_in);
             }
             catch (System.ServiceModel.FaultException fe)
             {
